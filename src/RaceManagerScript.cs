@@ -1,13 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public enum RaceState{
-	PRE_START,
-	COUNTDOWN,
-	RACING,
-	FINISHED,
-}
-
 public class RaceManager : MonoBehaviour {
 
 	public static RaceManager instance;	// For Singleton
