@@ -103,6 +103,14 @@ public class CarController : MonoBehaviour
     }
 
     private static Dictionary<string, int> gp;
+
+    /// <summary>
+    /// The camera of whichever race manager is live.
+    /// </summary>
+    private SmoothFollow cameraControl
+    {
+        get { return RaceManager.instance != null ? RaceManager.instance.cameraControl : NetworkRaceManager.instance.cameraControl; }
+    }
     // Use this for initialization
     private void Awake()
     {
@@ -441,7 +449,7 @@ public class CarController : MonoBehaviour
 
                     StartCoroutine(ResetCar());
                     particle.gameObject.SetActive(true);
-                    StartCoroutine(RaceManager.instance.cameraControl.CameraShake(true));
+                    StartCoroutine(cameraControl.CameraShake(true));
                     break;
                 case PlayerState.RUNNING:
                     particleLeftTyre.gameObject.SetActive(true);
@@ -508,8 +516,8 @@ public class CarController : MonoBehaviour
                     player.transform.forward = r.direction;
                     player.transform.position = r.position;
 
-                    RaceManager.instance.cameraControl.ResetCam();
-                    RaceManager.instance.cameraControl.CameraShake(false);
+                    cameraControl.ResetCam();
+                    cameraControl.CameraShake(false);
 
                     break;
             }
@@ -575,7 +583,7 @@ public class CarController : MonoBehaviour
         if (brake)
         {
             particle.gameObject.SetActive(true);
-            StartCoroutine(RaceManager.instance.cameraControl.CameraShake(true));
+            StartCoroutine(cameraControl.CameraShake(true));
         }
         else if (otherCollider.GetComponent<CarController>().brake)
         {
@@ -597,7 +605,7 @@ public class CarController : MonoBehaviour
             else
             {
                 particle.gameObject.SetActive(true);
-                StartCoroutine(RaceManager.instance.cameraControl.CameraShake(true));
+                StartCoroutine(cameraControl.CameraShake(true));
             }
         }
         

@@ -121,6 +121,19 @@ public class RaceUnetManager : NetworkManager
         }
     }
 
+    /// <summary>
+    /// Reads the "name_car_alloy_colour" message and adds that car, carrying the name, as the
+    /// connection's player.
+    /// </summary>
+    public override void OnServerAddPlayer(NetworkConnection conn, short playerControllerId, NetworkReader extraMessageReader)
+    {
+        string[] details = extraMessageReader.ReadMessage<UnityEngine.Networking.NetworkSystem.StringMessage>().value.Split('_');
+        GameObject car = Instantiate(SelectedCar((CarType)Enum.Parse(typeof(CarType), details[1])), spawnPoints[playersCount].position, spawnPoints[playersCount].rotation);
+        car.GetComponent<CarRaceControl>().playerName = details[0];
+        car.GetComponent<CarRaceControl>().id = playersCount++;
+        NetworkServer.AddPlayerForConnection(conn, car, playerControllerId);
+    }
+
     public void OnServerStart()
     {
     }

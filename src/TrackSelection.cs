@@ -18,6 +18,7 @@ public class TrackSelection : MonoBehaviour {
 	}
 
 	void OnEnable () {
+		StartCoroutine (CheckSelectedTrack ());
 	}
 	
 	IEnumerator CheckSelectedTrack() {
@@ -44,6 +45,8 @@ public class TrackSelection : MonoBehaviour {
 	}
 
 	public void OnTrackSeleted(GameObject track) {
+		CarRaceControl.currentSelectedTrack = track.name;
+		ShowSelectedTrack(track);
 	}
 
 
@@ -63,5 +66,6 @@ public class TrackSelection : MonoBehaviour {
 	}
 
 	public void OnNextButtonClick() {
+		UnityEngine.SceneManagement.SceneManager.LoadScene(CarRaceControl.currentSelectedTrack);
 	}
 }
