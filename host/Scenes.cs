@@ -108,9 +108,9 @@ public static class Scenes
         return new Vector3((Radius + lane) * MathF.Cos(angle), 0, (Radius + lane) * MathF.Sin(angle));
     }
 
-    static GameObject Sphere(string name, string tag, Vector3 position, float radius, Transform parent = null)
+    static GameObject Sphere(string name, string tag, Vector3 position, float radius)
     {
-        GameObject sphere = Make(name, parent);
+        GameObject sphere = Make(name);
         sphere.tag = tag;
         sphere.transform.position = position;
         sphere.AddComponent<SphereCollider>().radius = radius;

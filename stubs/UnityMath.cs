@@ -41,7 +41,6 @@ namespace UnityEngine
         public static Vector3 operator -(Vector3 a, Vector3 b) { return From(a.V - b.V); }
         public static Vector3 operator -(Vector3 a) { return From(-a.V); }
         public static Vector3 operator *(Vector3 a, float d) { return From(a.V * d); }
-        public static Vector3 operator *(float d, Vector3 a) { return From(a.V * d); }
         public static Vector3 operator /(Vector3 a, float d) { return From(a.V / d); }
 
         public static float Dot(Vector3 a, Vector3 b)
