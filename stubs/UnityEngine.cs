@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's runtime (UnityEngine), written for this project from the calls that
 // the game's scripts make; it is not the engine. It keeps the engine's object model, messages,
 // scene loads, coroutines and a game loop at a fixed 60 frames a second of game time, which the
-// host drives with Engine. Transforms hold world values: moving a parent does not carry its children.
+// host drives with Engine. A parent carries its children's position and rotation, not their scale.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -80,7 +80,7 @@ namespace UnityEngine
         {
             for (Type t = from.GetType(); t != typeof(Component); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly)
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly)
                         f.SetValue(to, Remap(f.GetValue(from), map));
         }
 
@@ -297,18 +297,35 @@ namespace UnityEngine
         internal List<Transform> children = new List<Transform>();
         Transform parentTransform;
 
-        public Vector3 position;
-        public Quaternion rotation = Quaternion.identity;
+        public Vector3 localPosition;
+        public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
+        public Vector3 position
+        {
+            get { return parentTransform is null ? localPosition : parentTransform.position + parentTransform.rotation * localPosition; }
+            set { localPosition = parentTransform is null ? value : Quaternion.Inverse(parentTransform.rotation) * (value - parentTransform.position); }
+        }
+
+        public Quaternion rotation
+        {
+            get { return parentTransform is null ? localRotation : parentTransform.rotation * localRotation; }
+            set { localRotation = parentTransform is null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
+        }
+
+        /// <summary>Setting the parent keeps the world position and rotation.</summary>
         public Transform parent
         {
             get { return parentTransform; }
             set
             {
+                Vector3 worldPosition = position;
+                Quaternion worldRotation = rotation;
                 parentTransform?.children.Remove(this);
                 parentTransform = value;
                 value?.children.Add(this);
+                position = worldPosition;
+                rotation = worldRotation;
             }
         }
 

@@ -117,6 +117,11 @@ namespace UnityEngine
             return (radians * Mathf.Rad2Deg + 360f) % 360f;
         }
 
+        public static Quaternion Inverse(Quaternion rotation)
+        {
+            return new Quaternion { q = N.Quaternion.Inverse(rotation.q) };
+        }
+
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
             return new Quaternion { q = a.q * b.q };
