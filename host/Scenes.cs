@@ -183,7 +183,7 @@ public static class Scenes
         manager.Gear = Make<UILabel>("Gear");
         manager.Speed = Make<UILabel>("Speed");
         manager.countDownTimer = Make<UILabel>("CountDown");
-        manager.maxRaceTimeInMin = 150f;
+        manager.maxRaceTimeInMin = 2.5f;
 
         if (manager is RaceManager race)
         {

@@ -87,7 +87,7 @@ public class NetworkRaceManager : MonoBehaviour {
 		
 		ResetClientObject.SetActive(false);	
 
-        maxTimeCountDown = maxRaceTimeInMin;
+        maxTimeCountDown = maxRaceTimeInMin * 60;
     }
     // Use this for initialization
     void Start()
@@ -168,7 +168,7 @@ public class NetworkRaceManager : MonoBehaviour {
                 if ((Time.time - startTimestamp) >= 0)
                 {
                     state = RaceState.RACING;
-                    maxTimeCountDown = maxRaceTimeInMin;
+                    maxTimeCountDown = maxRaceTimeInMin * 60;
                     raceTime = 0f;
                     RpcStartRace();
                 }
@@ -179,9 +179,9 @@ public class NetworkRaceManager : MonoBehaviour {
                     countDownTimer.text = string.Empty;
                 else
                     countDownTimer.text = "GO!";
-                // raceTime is measured in seconds, while maxRaceTimeInMin is named in minutes;
-                // with 15 the race ends after 15 seconds of raceTime.
-                if (raceTime > maxRaceTimeInMin)
+                // raceTime is measured in seconds and maxRaceTimeInMin in minutes; with 15 the race
+                // ends after 15 minutes of raceTime.
+                if (raceTime > maxRaceTimeInMin * 60)
                 {
                     Debug.Log("hERE over after certain time");
                   
@@ -307,7 +307,7 @@ public class NetworkRaceManager : MonoBehaviour {
         }
         // end for Waypoint
         raceTime = 0;
-        maxTimeCountDown = maxRaceTimeInMin;
+        maxTimeCountDown = maxRaceTimeInMin * 60;
     }
     public void RpcStartCountdown(double startTimestamp)
     {

@@ -53,7 +53,7 @@ public class RaceManager : MonoBehaviour {
 
 	void Awake() {
 		instance = this;
-		maxTimeCountDown=maxRaceTimeInMin;
+		maxTimeCountDown=maxRaceTimeInMin * 60;
 	}
 
 	void Start () {
@@ -130,7 +130,7 @@ public class RaceManager : MonoBehaviour {
 				state = RaceState.RACING;
 				// Both timers restart here so the time limit is measured from the start signal,
 				// not from scene load.
-				maxTimeCountDown = maxRaceTimeInMin;
+				maxTimeCountDown = maxRaceTimeInMin * 60;
 				raceTime = 0;
 				StartRace ();
 			}
@@ -147,9 +147,9 @@ public class RaceManager : MonoBehaviour {
 				countDownTimer.text = "GO!"; 
 			}
 		
-			// raceTime counts seconds but is compared with maxRaceTimeInMin directly, so the
-			// default 15 ends the race after 15 seconds of raceTime.
-			if (raceTime > maxRaceTimeInMin) {
+			// raceTime counts seconds and maxRaceTimeInMin minutes, so the default 15 ends the race
+			// after 15 minutes.
+			if (raceTime > maxRaceTimeInMin * 60) {
 				Debug.Log ("hERE over after certain time");
 				ForceGameOver ();
 				// Resetting raceTime here lets the FINISHED state count its own 20 seconds before
@@ -200,7 +200,7 @@ public class RaceManager : MonoBehaviour {
 			m_carController.CenterWaypointTrack.circuit = instance.WaypointObjects[1].GetComponent<UnityStandardAssets.Utility.WaypointCircuit>();
 		}
 		raceTime = 0;
-		maxTimeCountDown=maxRaceTimeInMin;
+		maxTimeCountDown=maxRaceTimeInMin * 60;
 	}
 
 	public void RpcStartCountdown(double startTimestamp) {

@@ -75,6 +75,9 @@ public class NetworkTests
         Assert.Equal(2, bob.GetComponent<CarRaceControl>().currentPosition);
 
         Play.Until(() => race.state == RaceState.RACING);
+        Engine.Run(2.9f);
+        Assert.Equal(RaceState.RACING, race.state);
+        Assert.Equal("2:27", Play.Label("TimeRemaining"));
         Play.Touch(alice, "Checkpoint1");
         Engine.Frame();
         Assert.Equal(new[] { "Alice", "Bob", "", "" }, race.playerNames.Select(name => name.text));

@@ -13,7 +13,7 @@ public class RaceTests
         CarRaceControl.currentSelectedTrack = "Mountain";
         Play.Load("Mountain");
         RaceManager race = RaceManager.instance;
-        race.maxRaceTimeInMin = 3f;
+        race.maxRaceTimeInMin = 0.05f;
         Engine.Frame();
         Assert.Equal(race.spawnPoints[0].position, race.car.transform.position);
         Assert.True(race.car.GetComponent<CarGUI>().enabled);
