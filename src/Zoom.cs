@@ -25,10 +25,11 @@ public class Zoom : MonoBehaviour
         }
 
         // Zooming in adds 50 per step and stops once the next step would pass 355, so from 250 the
-        // reachable scales are 300 and 350.
-        if (car.transform.localScale.x + 50f <= 355f)
+        // reachable scales are 300 and 350. Each step starts from the last step's target, so a tap
+        // while the car is still scaling keeps it on the 50 grid.
+        if (maxScale.x + 50f <= 355f)
         {
-            maxScale = car.transform.localScale + new Vector3(50f, 50f, 50f);
+            maxScale = minScale = maxScale + new Vector3(50f, 50f, 50f);
             StartCoroutine(ScaleObject(car.transform.localScale, maxScale, 0.1f));
         }
     }
@@ -43,9 +44,9 @@ public class Zoom : MonoBehaviour
 
         // Zooming out stops once the next step would fall below 245, so from 350 the scale can go
         // back to 300 and then 250.
-        if (car.transform.localScale.x - 50f >= 245f)
+        if (minScale.x - 50f >= 245f)
         {
-            minScale = car.transform.localScale - new Vector3(50f, 50f, 50f);
+            minScale = maxScale = minScale - new Vector3(50f, 50f, 50f);
             StartCoroutine(ScaleObject(car.transform.localScale, minScale, 0.1f));
         }
     }
@@ -84,8 +85,7 @@ public class Zoom : MonoBehaviour
             car.transform.localScale = Vector3.Lerp(car.transform.localScale, target, (Time.time - startTime) / overTime);
             yield return null;
         }
-        // The final snap makes the scale exactly target, keeping the 50-step arithmetic in the
-        // zoom checks exact.
+        // The final snap makes the scale exactly target.
         car.transform.localScale = target;
     }
 }

@@ -70,6 +70,15 @@ public class MenuTests
             Engine.Run(0.2f);
             Assert.Equal(scale, car.localScale.x);
         }
+        // A second tap while the car is still scaling steps on from the first step's target.
+        foreach (var (tap, scale) in new (System.Action, float)[] { (zoom.OnZoomIn, 350f), (zoom.OnZoomOut, 250f) })
+        {
+            tap();
+            Engine.Frame();
+            tap();
+            Engine.Run(0.2f);
+            Assert.Equal(scale, car.localScale.x);
+        }
         Assert.NotNull(GameObject.Find("CarDetails"));
     }
 
