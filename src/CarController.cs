@@ -143,9 +143,8 @@ public class CarController : MonoBehaviour
     {
         // Shifts up once f passes (GearNum+1)/NoOfGears and down once it drops below
         // GearNum/NoOfGears. GearNum stays within 0..NoOfGears-1 and moves at most one step per
-        // check. With MaxSpeed 20 and speed 4, f is 2, above every limit, so the gear climbs one
-        // step per frame up to 4.
-        float f = Mathf.Abs(CurrentSpeed / MaxSpeed) * 10f;
+        // check. With MaxSpeed 20 each gear spans 4 of speed: f passes 0.2 above speed 4.
+        float f = Mathf.Abs(CurrentSpeed / MaxSpeed);
         float upgearlimit = (1 / (float)NoOfGears) * (GearNum + 1);
         float downgearlimit = (1 / (float)NoOfGears) * GearNum;
 
