@@ -30,20 +30,16 @@ public class Audiomanager : MonoBehaviour
     private void Awake()
     {
         Debug.Log("Audio Manager " + name);
-        int _index = 0;
         // Dictionary.Add throws on a repeated key, so each SFX and each Music value may appear
         // only once in the inspector lists.
         foreach (var audioItem in _sfxitems)
         {
             audioClipDictionary.Add(audioItem._sfx, audioItem._audioClip);
-            _index++;
         }
 
-        int _i = 0;
         foreach (var audioItem in _musicItems)
         {
             audioMusicDictionary.Add(audioItem._music, audioItem._audioMusic);
-            _i++;
         }
         // The static Audio is set only after both tables are filled, so callers never reach a
         // manager with empty lookups.

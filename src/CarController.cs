@@ -242,36 +242,31 @@ public class CarController : MonoBehaviour
         {
             // DownArrow toggles IDLE and BRAKE. Space moves IDLE to ACCEL and BRAKE to IDLE. ACCEL
             // ignores both keys.
-            var a = currentControl;
             switch (currentControl)
             {
                 case Control.IDLE:
                     isBrake = true;
-                    a = Control.BRAKE;
+                    currentControl = Control.BRAKE;
                     break;
                 case Control.BRAKE:
                     isBrake = false;
-                    a = Control.IDLE;
+                    currentControl = Control.IDLE;
                     break;
             }
-            currentControl = a;
         }
         else if (Input.GetKeyDown(KeyCode.Space))
         {
-            var b = currentControl;
             switch (currentControl)
             {
                 case Control.IDLE:
                     isBrake = false;
-                    b = Control.ACCEL;
+                    currentControl = Control.ACCEL;
                     break;
                 case Control.BRAKE:
                     isBrake = false;
-                    b = Control.IDLE;
+                    currentControl = Control.IDLE;
                     break;
             }
-
-            currentControl = b;
         }
     }
 

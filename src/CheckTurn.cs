@@ -13,7 +13,6 @@ public class CheckTurn : MonoBehaviour
         // Only colliders tagged Player pass, which already excludes the Checkpoint tag.
         if (collider.gameObject.tag == "Player" && collider.gameObject.tag != "Checkpoint")
         {
-            CarController _car = collider.gameObject.GetComponent<CarController>();
             // Turn data is recorded only on the first entry trigger; another entry while already
             // on a turn changes nothing.
             if (!IS_ON_TURN && isEntry)

@@ -331,12 +331,8 @@ public class NetworkRaceManager : MonoBehaviour {
         OpenCVForUnitySample.WebCamTextureAsyncDetectFaceSample.Celebrate = false;
         OpenCVForUnitySample.WebCamTextureAsyncDetectFaceSample.Flag = false;
 
-        for(int i=0;i<4;i++)
-        {
-            CarRaceControl.player = null;
-            CarRaceControl.player = null;
-            CarRaceControl.lapTime = null;
-        }
+        CarRaceControl.player = null;
+        CarRaceControl.lapTime = null;
         CarRaceControl.pos = 0;
     } 
 }

@@ -68,7 +68,7 @@ public class RaceManager : MonoBehaviour {
 	void CreateCar() {
 		// The car is first placed at spawn point 0, then moved to the spawn point matching its
 		// CarRaceControl id.
-		GameObject _newCar = (GameObject)Instantiate(playerPrefabs[PlayerLocalData.CurrentSelectedCar], spawnPoints[0].position, spawnPoints[0].rotation);
+		GameObject _newCar = Instantiate(playerPrefabs[PlayerLocalData.CurrentSelectedCar], spawnPoints[0].position, spawnPoints[0].rotation);
 		car = _newCar;
 		car.SetActive(true);
 

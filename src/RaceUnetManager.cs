@@ -70,8 +70,7 @@ public class RaceUnetManager : NetworkManager
     /// </summary>
     public GameObject SelectedCar(CarType carType)
     {
-        GameObject car = null;
-        car = cars[0];
+        GameObject car = cars[0];
         switch (carType)
         {
             case CarType.Baleno: car = cars[0]; break;
