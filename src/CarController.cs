@@ -363,31 +363,31 @@ public class CarController : MonoBehaviour
 
         // Speed eases toward a target by a fixed fraction per frame, not per second. ACCEL on
         // Mountain targets 50*1.35 = 67.5, and the first frame from rest gives 0.675.
-        float colliderMagnitude = 25;
+        float targetSpeed = 25;
         float lerpSpeed = 0.005f;
 
         switch (currentControl)
         {
             case Control.IDLE:
                 isBrake = false;
-                colliderMagnitude = 25f * speedMultiplier;
+                targetSpeed = 25f * speedMultiplier;
                 lerpSpeed = 0.005f;
                 break;
 
             case Control.ACCEL:
                 isBrake = false;
-                colliderMagnitude = 50f * speedMultiplier;
+                targetSpeed = 50f * speedMultiplier;
                 lerpSpeed = 0.01f;
                 break;
 
             case Control.BRAKE:
                 isBrake = true;
-                colliderMagnitude = 2;
+                targetSpeed = 2;
                 lerpSpeed = 0.05f;
                 break;
         }
 
-        currentSpeed = Mathf.Lerp(currentSpeed, colliderMagnitude, lerpSpeed);
+        currentSpeed = Mathf.Lerp(currentSpeed, targetSpeed, lerpSpeed);
 
         // Above 15, speed is pulled 10% toward dot² * speed, so heading away from dir costs speed.
         // With dot 0.8 and speed 40, the pull is toward 25.6, giving 38.56.

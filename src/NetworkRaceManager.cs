@@ -194,12 +194,12 @@ public class NetworkRaceManager : MonoBehaviour {
                 int leadingCarPosition = 1;
                 int finishedCars = 0;
                 
-                foreach (CarRaceControl carController in carRaceControllers)
+                foreach (CarRaceControl carRaceControl in carRaceControllers)
                 {
-                    if (carController.carController.state == PlayerState.FINISHED)
+                    if (carRaceControl.carController.state == PlayerState.FINISHED)
                     finishedCars ++;
                 
-                    carController.currentPosition = leadingCarPosition;
+                    carRaceControl.currentPosition = leadingCarPosition;
                     leadingCarPosition++;
                 }
                 // The race ends as soon as exactly one car has finished, and raceTime restarts to
@@ -215,10 +215,10 @@ public class NetworkRaceManager : MonoBehaviour {
                 {
                     playerName.text = string.Empty;
                 }
-                foreach (CarRaceControl carController in carRaceControllers)
+                foreach (CarRaceControl carRaceControl in carRaceControllers)
                 {
-                    if (carController.currentPosition > 0)
-                        playerNames[carController.currentPosition - 1].text = carController.playerName;
+                    if (carRaceControl.currentPosition > 0)
+                        playerNames[carRaceControl.currentPosition - 1].text = carRaceControl.playerName;
                 }
                 break;
             case RaceState.FINISHED:
@@ -242,11 +242,11 @@ public class NetworkRaceManager : MonoBehaviour {
     void ForceGameOver()
     {
         state = RaceState.FINISHED;
-        foreach (CarRaceControl carController in carRaceControllers)
+        foreach (CarRaceControl carRaceControl in carRaceControllers)
         {
-            if (carController.carController.state != PlayerState.FINISHED)
+            if (carRaceControl.carController.state != PlayerState.FINISHED)
             {
-                carController.OnGameOver();
+                carRaceControl.OnGameOver();
             }
         }
 
